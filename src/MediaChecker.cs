@@ -71,7 +71,7 @@ namespace Alredor.Ssm.Sdk.Samples.MediaChecker
             get
             {
                 // A new descriptor is built on each read.
-                var descriptor =
+                return
                     new PluginDescriptor(
                         "MediaChecker",
                         new Version("1.0"),
@@ -84,8 +84,6 @@ namespace Alredor.Ssm.Sdk.Samples.MediaChecker
                             Url = "http://www.vendor.example/"
                         },
                         "Media Checking Sample Plugin to show selected unit information and get original video");
-
-                return descriptor;
             }
         }
 
